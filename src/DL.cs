@@ -19,7 +19,7 @@ namespace loginbg
         public Thread thread; //下载线程
         public Timer timer; //每半秒刷新速度和进度
 
-        public long totalsize; //文件大小
+        public long totalsize; //文件大小，服务器没给长度时为 -1，下完再填上
         public long loadsize; //已下载大小
         public long speed; //半秒内下载的字节数
         public int status; //1 正在下载 2 下载完成 3 下载失败

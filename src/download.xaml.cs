@@ -99,13 +99,11 @@ namespace loginbg
                 httpResponse = httpRequest.GetResponse();
                 dl.totalsize = httpResponse.ContentLength;
                 totalSize = httpResponse.ContentLength;
-                buff = new byte[httpResponse.ContentLength]; //缓冲区大小由文件大小确定
+                buff = new byte[5000]; //缓冲区，每次最多读 5000 字节
                 rStream = httpResponse.GetResponseStream();
             }
             catch (Exception e)
             {
-                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl);
-
                 if (httpRequest != null)
                 {
                     httpRequest.Abort();
@@ -115,6 +113,7 @@ namespace loginbg
                     httpResponse.Close();
                 }
                 ComFunc.ErrLog(e);
+                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl); //tzzz 会中止本线程，放在最后
                 return;
             }
 
@@ -124,6 +123,7 @@ namespace loginbg
 
             if (ComFunc.GetAppDLDir() == "")
             {
+                httpResponse.Close();
                 dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl);
                 return;
             }
@@ -138,16 +138,20 @@ namespace loginbg
                 }
                 fStr = new FileStream(savefilename, FileMode.Create);
                 rStream.ReadTimeout = 60 * 1000;
-                while (totalSize > 0)
+                while (totalSize != 0) //没有长度(-1)时读到结尾
                 {
                     long size = rStream.Read(buff, 0, Math.Min(buff.Length, 5000)); //从响应体取出数据进行写入
+                    fStr.Write(buff, 0, (int)size); //先写再计数
                     dl.speed += size;
                     dl.loadsize += size;
                     if (size == 0)
                     {
                         break;
                     }
-                    fStr.Write(buff, 0, (int)size);
+                }
+                if (totalSize < 0)
+                {
+                    dl.totalsize = dl.loadsize;
                 }
             }
             catch (ThreadAbortException)
@@ -156,8 +160,6 @@ namespace loginbg
             }
             catch (Exception e)
             {
-                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl);
-
                 if (httpRequest != null)
                 {
                     httpRequest.Abort();
@@ -166,7 +168,12 @@ namespace loginbg
                 {
                     httpResponse.Close();
                 }
+                if (fStr != null)
+                {
+                    fStr.Close();
+                }
                 ComFunc.ErrLog(e);
+                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl); //tzzz 会中止本线程，放在最后
 
                 return;
             }
@@ -242,7 +249,7 @@ namespace loginbg
         {
             DL dl = data;
             TextBlock tbobj = dl.tbobj;
-            if ((dl.loadsize) == dl.totalsize)
+            if ((dl.loadsize) == dl.totalsize && !dl.thread.IsAlive) //线程写完并关了文件才算完成
             {
                 tbobj.Text = dl.title;
                 dl.tcobj.Text = "打开安装";
@@ -288,7 +295,7 @@ namespace loginbg
             ProgressBar pbobj = dl.pbobj;
             double pos = dl.loadsize;
             double total = dl.totalsize;
-            pbobj.Value = (pos / total) * 100;
+            pbobj.Value = total == 0 ? 100 : (pos / total) * 100; //空文件 0/0 会是 NaN
         }
 
         public static Download GetInstance()
