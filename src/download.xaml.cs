@@ -16,11 +16,11 @@ namespace loginbg
     {
         static Download staticInstance;
 
-        private delegate void tbbb(DL data);
+        private delegate void TitleUpdater(DL data);
 
-        private delegate void tccc(DL data);
+        private delegate void StatusUpdater(DL data);
 
-        private delegate void pbbb(DL data);
+        private delegate void ProgressUpdater(DL data);
 
         public Download()
         {
@@ -77,7 +77,7 @@ namespace loginbg
             catch (Exception e)
             {
                 tc.Tag = tdl;
-                tzzz(tdl);
+                DownFailed(tdl);
                 ComFunc.ErrLog(e);
             }
         }
@@ -113,7 +113,7 @@ namespace loginbg
                     httpResponse.Close();
                 }
                 ComFunc.ErrLog(e);
-                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl); //tzzz 会中止本线程，放在最后
+                dl.tcobj.Dispatcher.Invoke(new StatusUpdater(DownFailed), dl); //DownFailed 会中止本线程，放在最后
                 return;
             }
 
@@ -124,7 +124,7 @@ namespace loginbg
             if (ComFunc.GetAppDLDir() == "")
             {
                 httpResponse.Close();
-                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl);
+                dl.tcobj.Dispatcher.Invoke(new StatusUpdater(DownFailed), dl);
                 return;
             }
             string dlDir = ComFunc.GetAppDLDir();
@@ -173,7 +173,7 @@ namespace loginbg
                     fStr.Close();
                 }
                 ComFunc.ErrLog(e);
-                dl.tcobj.Dispatcher.Invoke(new tccc(tzzz), dl); //tzzz 会中止本线程，放在最后
+                dl.tcobj.Dispatcher.Invoke(new StatusUpdater(DownFailed), dl); //DownFailed 会中止本线程，放在最后
 
                 return;
             }
@@ -190,7 +190,7 @@ namespace loginbg
             return Path.GetFullPath(path).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
 
-        private void tzzz(DL data)
+        private void DownFailed(DL data)
         {
             DL dl = data;
             dl.status = 3;
@@ -209,10 +209,10 @@ namespace loginbg
             dl.tcobj.Cursor = System.Windows.Input.Cursors.Hand;
             dl.tcobj.TextDecorations = new TextDecorationCollection(TextDecorations.Underline);
             dl.tcobj.Foreground = new SolidColorBrush(System.Windows.Media.Colors.Red);
-            dl.tcobj.MouseLeftButtonDown += mlbd;
+            dl.tcobj.MouseLeftButtonDown += reDownload;
             dl.tcobj.Tag = dl;
         }
-        private void mlbd(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void reDownload(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
 
             TextBlock tcobj = (TextBlock)sender;
@@ -221,7 +221,7 @@ namespace loginbg
             tcobj.TextDecorations = null;
             System.Windows.Media.Color color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#777");
             tcobj.Foreground = new SolidColorBrush(color);
-            tcobj.MouseLeftButtonDown -= mlbd; //一定要先去掉再重新开始 否则会触发两遍
+            tcobj.MouseLeftButtonDown -= reDownload; //一定要先去掉再重新开始 否则会触发两遍
             DL dl = (DL)tcobj.Tag;
             dl.speed = dl.totalsize = dl.loadsize = 0;
             dl.status = 1;
@@ -240,12 +240,12 @@ namespace loginbg
         private void SpeedTimer(object data)
         {
             DL dl = (DL)data;
-            dl.tbobj.Dispatcher.Invoke(new tbbb(txxx), dl);
-            dl.pbobj.Dispatcher.Invoke(new pbbb(pyyy), dl);
+            dl.tbobj.Dispatcher.Invoke(new TitleUpdater(UpdateSpeed), dl);
+            dl.pbobj.Dispatcher.Invoke(new ProgressUpdater(UpdateProgress), dl);
         }
 
 
-        private void txxx(DL data)
+        private void UpdateSpeed(DL data)
         {
             DL dl = data;
             TextBlock tbobj = dl.tbobj;
@@ -289,7 +289,7 @@ namespace loginbg
             e.Handled = true;
         }
 
-        private void pyyy(DL data)
+        private void UpdateProgress(DL data)
         {
             DL dl = data;
             ProgressBar pbobj = dl.pbobj;
