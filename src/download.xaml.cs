@@ -54,7 +54,7 @@ namespace loginbg
             Canvas c = new Canvas()
             {
                 Height = 40,
-                Margin = new System.Windows.Thickness(0, 0, 0, 10)
+                Margin = new Thickness(0, 0, 0, 10)
             };
             c.Children.Add(tb);
             c.Children.Add(pb);
@@ -140,8 +140,8 @@ namespace loginbg
                 rStream.ReadTimeout = 60 * 1000;
                 while (totalSize != 0) //没有长度(-1)时读到结尾
                 {
-                    long size = rStream.Read(buff, 0, Math.Min(buff.Length, 5000)); //从响应体取出数据进行写入
-                    fStr.Write(buff, 0, (int)size); //先写再计数
+                    int size = rStream.Read(buff, 0, buff.Length); //从响应体取出数据进行写入
+                    fStr.Write(buff, 0, size); //先写再计数
                     dl.speed += size;
                     dl.loadsize += size;
                     if (size == 0)
@@ -190,9 +190,8 @@ namespace loginbg
             return Path.GetFullPath(path).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
 
-        private void DownFailed(DL data)
+        private void DownFailed(DL dl)
         {
-            DL dl = data;
             dl.status = 3;
 
             if (dl.timer != null)
@@ -208,7 +207,7 @@ namespace loginbg
             dl.tcobj.Text = "重新下载";
             dl.tcobj.Cursor = System.Windows.Input.Cursors.Hand;
             dl.tcobj.TextDecorations = new TextDecorationCollection(TextDecorations.Underline);
-            dl.tcobj.Foreground = new SolidColorBrush(System.Windows.Media.Colors.Red);
+            dl.tcobj.Foreground = new SolidColorBrush(Colors.Red);
             dl.tcobj.MouseLeftButtonDown += reDownload;
             dl.tcobj.Tag = dl;
         }
@@ -219,7 +218,7 @@ namespace loginbg
             tcobj.Text = "正在下载";
             tcobj.Cursor = System.Windows.Input.Cursors.Arrow;
             tcobj.TextDecorations = null;
-            System.Windows.Media.Color color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#777");
+            Color color = (Color)ColorConverter.ConvertFromString("#777");
             tcobj.Foreground = new SolidColorBrush(color);
             tcobj.MouseLeftButtonDown -= reDownload; //一定要先去掉再重新开始 否则会触发两遍
             DL dl = (DL)tcobj.Tag;
@@ -245,17 +244,16 @@ namespace loginbg
         }
 
 
-        private void UpdateSpeed(DL data)
+        private void UpdateSpeed(DL dl)
         {
-            DL dl = data;
             TextBlock tbobj = dl.tbobj;
-            if ((dl.loadsize) == dl.totalsize && !dl.thread.IsAlive) //线程写完并关了文件才算完成
+            if (dl.loadsize == dl.totalsize && !dl.thread.IsAlive) //线程写完并关了文件才算完成
             {
                 tbobj.Text = dl.title;
                 dl.tcobj.Text = "打开安装";
                 dl.tcobj.Cursor = System.Windows.Input.Cursors.Hand;
                 dl.tcobj.TextDecorations = new TextDecorationCollection(TextDecorations.Underline);
-                dl.tcobj.Foreground = new SolidColorBrush(System.Windows.Media.Colors.Blue);
+                dl.tcobj.Foreground = new SolidColorBrush(Colors.Blue);
                 dl.status = 2;
                 dl.tcobj.Tag = dl;
                 dl.tcobj.MouseLeftButtonDown += openAppDLDir;
@@ -289,9 +287,8 @@ namespace loginbg
             e.Handled = true;
         }
 
-        private void UpdateProgress(DL data)
+        private void UpdateProgress(DL dl)
         {
-            DL dl = data;
             ProgressBar pbobj = dl.pbobj;
             double pos = dl.loadsize;
             double total = dl.totalsize;
